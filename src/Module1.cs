@@ -279,7 +279,7 @@ internal class Module1
     /// clipboard and drag-and-drop.
     /// </summary>
     [STAThread]
-    internal static int main(string[] args)
+    internal static int Main(string[] args)
     {
         System.Windows.Forms.Application.EnableVisualStyles();
         // Must run before the first window is created; Windows Forms throws if it is called
