@@ -20,6 +20,7 @@ internal class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void delete(void* block);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe Core* ConstructCore(Core* core);
@@ -28,55 +29,68 @@ internal class Module1
     /// The return value is marshalled as a single byte to match a native one-byte bool; the default
     /// four-byte mapping would read stray bits.
     /// </summary>
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool CoreAttachViewport(Core* core, void* handle, int sizex, int sizey);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreDetachViewport(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetViewportSize(Core* core, int sizex, int sizey);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetAxisDirections(Core* core, axisDirections aD);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CoreGetAxisIndexX(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CoreGetAxisIndexY(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CoreGetAxisIndexZ(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetSliceNumber(Core* core, int sliceNr);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe int CoreGetSliceCount(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetTransferPoint(Core* core, int index, byte r, byte g, byte b, byte alpha, int value);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreResetTransferFunction(Core* core);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetTransferColor(Core* core, byte r, byte g, byte b, byte alpha, int value);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetTransferIndex(Core* core, int index);
@@ -84,30 +98,37 @@ internal class Module1
     /// <summary>
     /// Marshalled as one byte for the same reason as the bool return of CoreAttachViewport.
     /// </summary>
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetActive(Core* core, [MarshalAs(UnmanagedType.U1)] bool isActive);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetViewMode(Core* core, viewMode vm);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetRotation(Core* core, float xRotation, float yRotation);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetRaycastMode(Core* core, RaycastMode rM);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetLuminance(Core* core, float lum);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetThreshold(Core* core, float threshold);
 
+    [DllImport("core")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe void CoreSetStepSize(Core* core, float stepSize);
