@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using VolViz;
@@ -97,7 +98,7 @@ public class Form1Tests : IDisposable
         typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.viewport, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0) });
         raise.Invoke(form.viewport, new object[] { new MouseEventArgs(MouseButtons.Left, 0, 40, 5, 0) });
         raise.Invoke(form.viewport, new object[] { new MouseEventArgs(MouseButtons.None, 0, 90, 90, 0) });
-        Assert.Equal("SetRotation -5 30", Lines()[Lines().Length - 1]);
+        Assert.Equal("SetRotation -5 30", Lines().Last());
     }
 
     [Fact]
@@ -108,6 +109,6 @@ public class Form1Tests : IDisposable
         Assert.Contains("SetTransferPoint 0 0 0 0 0 0", Lines());
         Assert.Contains("SetTransferPoint 1 255 255 255 255 255", Lines());
         Assert.Contains("SetTransferIndex 3", Lines());
-        Assert.Equal("ResetTransferFunction", Lines()[Lines().Length - 1]);
+        Assert.Equal("ResetTransferFunction", Lines().Last());
     }
 }
