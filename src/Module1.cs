@@ -25,6 +25,11 @@ internal class Module1
     [SuppressUnmanagedCodeSecurity]
     public static extern unsafe Core* ConstructCore(Core* core);
 
+    [DllImport("core")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)]
+    [SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void DestructCore(Core* core);
+
     /// <summary>
     /// The return value is marshalled as a single byte to match a native one-byte bool; the default
     /// four-byte mapping would read stray bits.
@@ -171,11 +176,17 @@ internal class Module1
     }
 
     /// <summary>
-    /// Releases nothing: the core created in CreateViewerBridge is neither destroyed nor freed
-    /// here.
+    /// Destroys the core created in CreateViewerBridge and returns its block to the same operator
+    /// delete that pairs with its operator new; a null core, as delete would, is left alone.
     /// </summary>
     internal static unsafe void DisposeViewerBridge(GUIAppBridge* bridge)
     {
+        Core* core = *(Core**)bridge;
+        if (core != null)
+        {
+            DestructCore(core);
+            delete(core);
+        }
     }
 
     /// <summary>

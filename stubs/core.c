@@ -47,6 +47,8 @@ Core *ConstructCore(Core *core)
     return core;
 }
 
+void DestructCore(Core *core) { tell("DestructCore"); }
+
 unsigned char CoreAttachViewport(Core *core, void *handle, int sizex, int sizey)
 {
     tell("AttachViewport %p %d %d", handle, sizex, sizey);

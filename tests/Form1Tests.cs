@@ -33,7 +33,7 @@ public class Form1Tests : IDisposable
     }
 
     [Fact]
-    public void OpeningAttachesAndSendsStartingValuesAndClosingDetaches()
+    public void OpeningAttachesAndSendsStartingValuesAndClosingDetachesAndDestroys()
     {
         string size = "SetViewportSize " + form.viewport.Width + " " + form.viewport.Height;
         form.Close();
@@ -42,7 +42,8 @@ public class Form1Tests : IDisposable
         Assert.Contains(lines, l => l.StartsWith("AttachViewport 0x"));
         Assert.Contains("SetLuminance 1", lines);
         Assert.Contains(size, lines);
-        Assert.Equal("DetachViewport", lines[lines.Length - 1]);
+        Assert.Equal("DetachViewport", lines[lines.Length - 2]);
+        Assert.Equal("DestructCore", lines[lines.Length - 1]);
     }
 
     [Fact]
