@@ -114,9 +114,13 @@ namespace VolViz
             Module1.SetActive(bridge, false);
         }
 
-        protected override void OnFormClosed(FormClosedEventArgs e)
+        /// <summary>
+        /// Destroying the window still deactivates it through the bridge, so the bridge is
+        /// released only after base.Dispose.
+        /// </summary>
+        protected override void Dispose(bool disposing)
         {
-            base.OnFormClosed(e);
+            base.Dispose(disposing);
             Module1.DetachViewport(bridge);
             Module1.DisposeViewerBridge(bridge);
             Module1.delete(bridge);
