@@ -147,7 +147,7 @@ internal class Module1
     {
         // The native core gets a fixed 248-byte block from the C runtime's operator new; this size
         // must match the native object's layout, or ConstructCore writes past the block.
-        Core* memory = (Core*)@new(248u);
+        Core* memory = (Core*)@new((uint)sizeof(Core));
         bool constructed = false;
         Core* core = null;
         try
