@@ -193,7 +193,6 @@ internal class Module1
     /// Returns the native core's report of whether the window handle could be attached; the handle
     /// and size are passed through unchanged.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool AttachViewport(GUIAppBridge* bridge, void* handle, int sizex, int sizey)
     {
         return CoreAttachViewport(*(Core**)bridge, handle, sizex, sizey);
@@ -271,7 +270,7 @@ internal class Module1
         CoreSetTransferIndex(*(Core**)bridge, index);
     }
 
-    internal static unsafe void SetActive(GUIAppBridge* bridge, [MarshalAs(UnmanagedType.U1)] bool isActive)
+    internal static unsafe void SetActive(GUIAppBridge* bridge, bool isActive)
     {
         CoreSetActive(*(Core**)bridge, isActive);
     }
